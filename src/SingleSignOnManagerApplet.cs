@@ -8,9 +8,6 @@ namespace Welririx.Admin.SingleSignOnManager
     using Welririx.UI.Web.Controls;
     using Welririx.Core;
     using Welririx.Core.AccessControl;
-    using Welririx.Core.XmlDefinition;
-    using Welririx.Core.Persistence;
-    using Welririx.Core.Persistence.Database;
     using System.DirectoryServices;
     using System.Security.Principal;
     using System.Text.RegularExpressions;
