@@ -45,9 +45,9 @@ namespace Welririx.Core.AccessControl
         internal static DataRow Find(string table, string column, object value)
         {
             if (value == null || value.Equals("")) return null;
+            var text = value as string;
             foreach (DataRow row in Data.Tables[table].Rows)
             {
-                var text = value as string;
                 if (text != null ? string.Equals(row[column] as string, text, StringComparison.OrdinalIgnoreCase) : value.Equals(row[column]))
                 {
                     return row;
