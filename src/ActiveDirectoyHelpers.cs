@@ -32,6 +32,8 @@ namespace Welririx.Admin.SingleSignOnManager
                     enter = new DirectoryEntry(sr.Path);
                     domainEntries.Add(enter);
             }
+            results.Dispose();
+            searcher.Dispose();
             if(domainEntries.Count == 0)
             {
                 returnResult = Result.NoDataFound;
@@ -69,6 +71,8 @@ namespace Welririx.Admin.SingleSignOnManager
                 enter = new DirectoryEntry(sr.Path);
                 groupEntries.Add(enter);
             }
+            results.Dispose();
+            searcher.Dispose();
             if (groupEntries.Count == 0)
             {
                 returnResult = Result.NoDataFound;
@@ -145,9 +149,12 @@ namespace Welririx.Admin.SingleSignOnManager
                         {
                             netBios = entry.Properties["nETBIOSName"][0].ToString();
                             result = Result.Success;
+                            entry.Dispose();
                             break;
                         }
+                        entry.Dispose();
                     }
+                    partitions.Dispose();
                 }
             }
             catch (Exception ex)

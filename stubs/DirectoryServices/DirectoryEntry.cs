@@ -1,6 +1,7 @@
 // Stand-in for System.DirectoryServices (ADSI and Active Directory): reads one LDIF file.
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 
 namespace System.DirectoryServices
@@ -9,7 +10,7 @@ namespace System.DirectoryServices
     /// An entry addressed by an LDAP://dn path. Constructing one never binds; reading Properties
     /// or Children throws a COMException when the DN is not in the file.
     /// </summary>
-    public class DirectoryEntry
+    public class DirectoryEntry : Component
     {
         public DirectoryEntry(string path)
         {

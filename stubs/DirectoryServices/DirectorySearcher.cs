@@ -1,6 +1,7 @@
 // Stand-in for System.DirectoryServices (ADSI and Active Directory): reads one LDIF file.
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -10,7 +11,7 @@ namespace System.DirectoryServices
     /// Searches the subtree of SearchRoot (the whole file when it is null). SizeLimit and PageSize
     /// are kept but have no effect.
     /// </summary>
-    public class DirectorySearcher
+    public class DirectorySearcher : Component
     {
         public DirectorySearcher(string filter)
         {
@@ -35,7 +36,10 @@ namespace System.DirectoryServices
         }
     }
 
-    public class SearchResultCollection : IEnumerable
+    /// <summary>
+    /// The results are held in memory, so Dispose releases nothing.
+    /// </summary>
+    public class SearchResultCollection : IEnumerable, IDisposable
     {
         readonly List<SearchResult> results;
 
@@ -47,6 +51,10 @@ namespace System.DirectoryServices
         public IEnumerator GetEnumerator()
         {
             return results.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
