@@ -1011,6 +1011,7 @@ namespace Welririx.Admin.SingleSignOnManager
                         this.SelectedWindowsUsers = toImport;
                         this.ChangeViewPage("BulkAddOptions.aspx", false);
                     }
+                    result += this.ImpersonateLogoff();
                 }
                 else
                 {
