@@ -26,11 +26,11 @@ namespace Welririx.Admin.SingleSignOnManager
                 DirectorySearcher("(objectClass=domain)");
 
             SearchResultCollection results = searcher.FindAll();
-            DirectoryEntry enter;
+            DirectoryEntry entry;
             foreach(SearchResult sr in results)
             {
-                    enter = new DirectoryEntry(sr.Path);
-                    domainEntries.Add(enter);
+                    entry = new DirectoryEntry(sr.Path);
+                    domainEntries.Add(entry);
             }
             results.Dispose();
             searcher.Dispose();
@@ -65,11 +65,11 @@ namespace Welririx.Admin.SingleSignOnManager
             ServerApplication.LogEntry("SSO", ResultSeverity.Debug, 0, string.Format("Search for groups: domain {0}, filter {1}", domain.Name, filter));
 
             SearchResultCollection results = searcher.FindAll();
-            DirectoryEntry enter;
+            DirectoryEntry entry;
             foreach (SearchResult sr in results)
             {
-                enter = new DirectoryEntry(sr.Path);
-                groupEntries.Add(enter);
+                entry = new DirectoryEntry(sr.Path);
+                groupEntries.Add(entry);
             }
             results.Dispose();
             searcher.Dispose();
@@ -88,18 +88,18 @@ namespace Welririx.Admin.SingleSignOnManager
 
             // Each value of the multi-valued member attribute is a distinguished name; a failure
             // on one member is logged and skipped so the rest are still returned.
-            foreach (object groupEntry in group.Properties["member"])
+            foreach (object member in group.Properties["member"])
             {
                 try
                 {
-                    string Value = groupEntry.ToString();
+                    string distinguishedName = member.ToString();
                     // A slash in a distinguished name would otherwise be read as a path separator
                     // in the LDAP ADsPath, so it is escaped before the prefix is added.
-                    Value = Value.Replace("/", "\\/");
-                    string path = LDAPPATH + Value;
+                    distinguishedName = distinguishedName.Replace("/", "\\/");
+                    string path = LDAPPATH + distinguishedName;
                     ServerApplication.LogEntry("SSO", ResultSeverity.Debug, 0, String.Format("Getting user entry from AD: {0}", path));
-                    DirectoryEntry enter = new DirectoryEntry(path);
-                    userEntries.Add(enter);
+                    DirectoryEntry entry = new DirectoryEntry(path);
+                    userEntries.Add(entry);
                 }
                 catch (Exception ex)
                 {
