@@ -484,7 +484,6 @@ namespace Welririx.Admin.SingleSignOnManager
                         loadedLetters[letter] = true;
                         //Define the nodeId
                         string newId = ID_ALPHABET + letter + "_" + nodeId;
-                        string rootTitle = "BulkAddUsers"; LoadLocalString(ref rootTitle, rootTitle);
                         var node = new TreeNodeWeb(newId, letter);
                         node.MightHaveChildren = true;
                         result += this.Page.AddCommand(new CmdAddTreeNode(ID_DomainTree, nodeId, node));
@@ -633,7 +632,6 @@ namespace Welririx.Admin.SingleSignOnManager
                                 if (found.IsSuccess && !found.IsNoDataFound)
                                 {
                                     WelririxUserName = user.UserName;
-                                    int userKey = user.UserKey;
                                 }
                                 // Users without a built identity are dropped from the grid, since
                                 // they could not be linked or matched later.
@@ -966,11 +964,6 @@ namespace Welririx.Admin.SingleSignOnManager
                     {
                         try
                         {
-                            if (userEntry.Properties["displayName"] != null && userEntry.Properties["displayName"].Value != null)
-                            {
-                                var DisplayName = userEntry.Properties["displayName"].Value.ToString();
-                            }
-
                             string userName = null;
                             if (userEntry.Properties["sAMAccountName"] != null && userEntry.Properties["sAMAccountName"].Value != null)
                             {
@@ -1040,7 +1033,7 @@ namespace Welririx.Admin.SingleSignOnManager
                 // Each row can be added only when no application user already has the Windows user
                 // name and the identity is not linked yet. Next stays disabled unless at least one
                 // row can be added.
-                foreach (WindowsUser toAdd in (ArrayList)this.SelectedWindowsUsers)
+                foreach (WindowsUser toAdd in this.SelectedWindowsUsers)
                 {
                     string Status = "WillAddUser"; LoadLocalString(ref Status, Status);
                     bool allowAdd = true;
