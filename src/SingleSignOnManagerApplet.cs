@@ -184,8 +184,8 @@ namespace Welririx.Admin.SingleSignOnManager
                     // reported without validating the password.
                     if (password != confirm)
                     {
-                        var x = "PasswordsDontMatch"; LoadLocalString(ref x, x);
-                        this.SetValidationMessage("ebPassword", x);
+                        var message = "PasswordsDontMatch"; LoadLocalString(ref message, message);
+                        this.SetValidationMessage("ebPassword", message);
                     }
                     else
                     {
@@ -200,27 +200,27 @@ namespace Welririx.Admin.SingleSignOnManager
                         }
                         else
                         {
-                            string x = null;
+                            string message = null;
                             switch (result.Code)
                             {
                                 case 1177006L:
-                                    x = "PasswordTooShort";
+                                    message = "PasswordTooShort";
                                     break;
                                 case 1177005L:
-                                    x = "PasswordNotMixedCase";
+                                    message = "PasswordNotMixedCase";
                                     break;
                                 case 1177007L:
-                                    x = "PasswordNoSpecialCharacter";
+                                    message = "PasswordNoSpecialCharacter";
                                     break;
                                 case 1177008L:
-                                    x = "PasswordNoNumeric";
+                                    message = "PasswordNoNumeric";
                                     break;
                             }
 
-                            if (x != null)
+                            if (message != null)
                             {
-                                x = ServerApplication.Strings.LoadLocalString(x, this, null);
-                                this.SetValidationMessage("ebPassword", x);
+                                message = ServerApplication.Strings.LoadLocalString(message, this, null);
+                                this.SetValidationMessage("ebPassword", message);
                             }
                         }
                     }
@@ -267,8 +267,8 @@ namespace Welririx.Admin.SingleSignOnManager
                 // with no roles.
                 if (roleKeys.Count == 0)
                 {
-                    var x = "NoRolesSelected"; LoadLocalString(ref x, x);
-                    result += new Result(-1, ResultSeverity.Warning, x);
+                    var message = "NoRolesSelected"; LoadLocalString(ref message, message);
+                    result += new Result(-1, ResultSeverity.Warning, message);
                 }
                 this.SaveStateValue(ID_RoleKeys, roleKeys);
 
@@ -888,8 +888,8 @@ namespace Welririx.Admin.SingleSignOnManager
                     }
                     else
                     {
-                        var trtemp = "WelririxUserAssociated";
-                        LoadLocalString(ref trtemp, trtemp, user.WindowsName);
+                        var message = "WelririxUserAssociated";
+                        LoadLocalString(ref message, message, user.WindowsName);
                         user.Clear();
                         result = user.LoadByNTUserName(winIdent);
                         int WindowsUserKey = user.UserKey;
@@ -898,14 +898,14 @@ namespace Welririx.Admin.SingleSignOnManager
                             state.AcceptEdits();
                             return result;
                         }
-                        this.SetValidationMessage(state.ID + "!gcWelririxUserName", trtemp);
+                        this.SetValidationMessage(state.ID + "!gcWelririxUserName", message);
                     }
                 }
                 else if (result.IsSuccess)
                 {
-                    var trtemp = "WelririxUserDoesNotExist";
-                    LoadLocalString(ref trtemp, trtemp, welririxUser);
-                    this.SetValidationMessage(state.ID + "!gcWelririxUserName", trtemp);
+                    var message = "WelririxUserDoesNotExist";
+                    LoadLocalString(ref message, message, welririxUser);
+                    this.SetValidationMessage(state.ID + "!gcWelririxUserName", message);
                 }
             }
             return result;
@@ -935,9 +935,9 @@ namespace Welririx.Admin.SingleSignOnManager
                 }
                 else
                 {
-                    var str = "NoUsersSelected";
-                    LoadLocalString(ref str, str);
-                    this.OpenMessageBox(str);
+                    var message = "NoUsersSelected";
+                    LoadLocalString(ref message, message);
+                    this.OpenMessageBox(message);
                 }
             }
         }
@@ -1122,8 +1122,8 @@ namespace Welririx.Admin.SingleSignOnManager
                                     }
                                     else
                                     {
-                                        var x = "DatabaseLoadingFailed"; LoadLocalString(ref x, x);
-                                        this.OpenMessageBox(x);
+                                        var message = "DatabaseLoadingFailed"; LoadLocalString(ref message, message);
+                                        this.OpenMessageBox(message);
                                     }
                                 }
                             }
@@ -1137,15 +1137,15 @@ namespace Welririx.Admin.SingleSignOnManager
                 }
                 else
                 {
-                    var x = "ControlValueError"; LoadLocalString(ref x, x);
-                    this.OpenMessageBox(x);
+                    var message = "ControlValueError"; LoadLocalString(ref message, message);
+                    this.OpenMessageBox(message);
                 }
 
             }
             else
             {
-                var x = "ControlValueError"; LoadLocalString(ref x, x);
-                this.OpenMessageBox(x);
+                var message = "ControlValueError"; LoadLocalString(ref message, message);
+                this.OpenMessageBox(message);
             }
 
             return result;
@@ -1240,8 +1240,8 @@ namespace Welririx.Admin.SingleSignOnManager
             }
             else
             {
-                var str = "DatabaseLoadingFailed"; LoadLocalString(ref str, str);
-                this.OpenMessageBox(str);
+                var message = "DatabaseLoadingFailed"; LoadLocalString(ref message, message);
+                this.OpenMessageBox(message);
             }
             return roleChildren;
         }
